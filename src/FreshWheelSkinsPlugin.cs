@@ -5,9 +5,7 @@ using System.Reflection;
 using BepInEx;
 using BepInEx.Configuration;
 using FishNet.Connection;
-using FishNet.Managing;
 using FishNet.Object;
-using FishNet.Serializing;
 using HarmonyLib;
 using UnityEngine;
 
