@@ -1,13 +1,9 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using BepInEx;
 using BepInEx.Configuration;
-using FishNet.Connection;
-using FishNet.Object;
 using HarmonyLib;
-using UnityEngine;
 
 namespace FreshWheelSkins
 {
