@@ -31,7 +31,7 @@ namespace FreshWheelSkins
 
             _harmony = new Harmony(PluginGuid);
             _harmony.PatchAll(typeof(FreshWheelSkinsPlugin).Assembly);
-            Logger.LogInfo("Fresh Wheel Skins 1.0.0 loaded. Author: Zenletro.");
+            Logger.LogInfo($"{PluginName} {PluginVersion} loaded. Author: {Author}.");
         }
 
         private void OnDestroy()
