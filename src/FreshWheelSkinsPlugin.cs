@@ -88,7 +88,6 @@ namespace FreshWheelSkins
 
             Rarity targetRarity = preset.Skins[targetSkinIndex].Rarity;
 
-            // Prefer the same rarity, first from this item, then from the other wheel items.
             Reward replacement;
             // Search order: same rarity on this item, then same rarity on any prize item (only if
             // both options are on), then any rarity on this item, then any rarity on any prize
